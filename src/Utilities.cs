@@ -4,8 +4,8 @@ namespace EmployeeDetails
     {
         /// <summary>
         /// Integrated security signs in with the Windows account running the tool. No password is
-        /// stored.
+        /// stored. The environment variable TRAINING_DB_CONNECTION, when set, overrides this default.
         /// </summary>
-        public string cns = "data source=sqlserver.example;initial catalog=Training_DB;integrated security=sspi";
+        public string cns = System.Environment.GetEnvironmentVariable("TRAINING_DB_CONNECTION") ?? "data source=sqlserver.example;initial catalog=Training_DB;integrated security=sspi";
     }
 }
