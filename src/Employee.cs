@@ -89,7 +89,7 @@ namespace EmployeeDetails
                     }
                     catch (SqlException se)
                     {
-
+                        Console.WriteLine(se.Message);
                     }
                     finally
                     {
@@ -177,7 +177,7 @@ namespace EmployeeDetails
                     }
                     catch (SqlException se)
                     {
-
+                        Console.WriteLine(se.Message);
                     }
                     finally
                     {
@@ -216,7 +216,7 @@ namespace EmployeeDetails
                     }
                     catch (SqlException se)
                     {
-
+                        Console.WriteLine(se.Message);
                     }
                     finally
                     {
@@ -283,7 +283,7 @@ namespace EmployeeDetails
                         }
                         catch (SqlException se)
                         {
-
+                            Console.WriteLine(se.Message);
                         }
                         finally
                         {
@@ -339,7 +339,7 @@ namespace EmployeeDetails
                         }
                         catch (SqlException se)
                         {
-
+                            Console.WriteLine(se.Message);
                         }
                         finally
                         {

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using SqlServer;
 using Xunit;
@@ -21,10 +23,20 @@ namespace EmployeeDetails.Tests
         const string BobRow = "2\tBob\t\tKim\t\t40\t\t6000\t\tIT\t\t2021-03-01\n";
         const string End = "====";
 
-        static string Run(string input)
+        static string Run(string input, bool serverUp = true)
         {
-            int port = new SqlServerStandIn(Path.Combine(AppContext.BaseDirectory, "Training_DB.sql")).Start(0);
-            Environment.SetEnvironmentVariable("TRAINING_DB_CONNECTION", "data source=127.0.0.1," + port + ";initial catalog=Training_DB");
+            int port;
+            if (serverUp)
+                port = new SqlServerStandIn(Path.Combine(AppContext.BaseDirectory, "Training_DB.sql")).Start(0);
+            else
+            {
+                // A port that was free a moment ago and that nothing listens on now.
+                var closed = new TcpListener(IPAddress.Loopback, 0);
+                closed.Start();
+                port = ((IPEndPoint)closed.LocalEndpoint).Port;
+                closed.Stop();
+            }
+            Environment.SetEnvironmentVariable("TRAINING_DB_CONNECTION", "data source=127.0.0.1," + port + ";initial catalog=Training_DB;connect timeout=3");
             var output = new StringWriter();
             Console.SetIn(new StringReader(input));
             Console.SetOut(output);
@@ -48,6 +60,7 @@ namespace EmployeeDetails.Tests
         {
             string output = Run(InsertAnn + InsertAnn.Replace("Ann", "Amy") + "search\nsingle\n1\nno\n");
             Assert.Equal(1, Count(output, "1 Employee Detail Inserted..."));
+            Assert.Contains("constraint", output);
             Assert.Contains(Header + AnnRow + End, output);
         }
 
@@ -57,6 +70,13 @@ namespace EmployeeDetails.Tests
             string output = Run(InsertAnn + "update\n1\nAnn\nLee\n31\n5500\nOps\n2022-02-02\nyes\nsearch\nsingle\n1\nno\n");
             Assert.Contains("1 Employee Detail Updated...", output);
             Assert.Contains(Header + "1\tAnn\t\tLee\t\t31\t\t5500\t\tOps\t\t2022-02-02\n" + End, output);
+        }
+
+        [Fact]
+        public void UpdateAndDeleteTellWhenTheServerCannotBeReached()
+        {
+            string output = Run("update\n1\nAnn\nLee\n31\n5500\nOps\n2022-02-02\nyes\ndelete\n1\nno\n", false);
+            Assert.Equal(2, Count(output, "error occurred while establishing a connection"));
         }
 
         [Fact]
