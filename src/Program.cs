@@ -19,12 +19,12 @@ namespace EmployeeDetails
 
             // Lower-casing lets "Insert", "INSERT" and so on all match. Unrecognised words skip
             // straight to the repeat prompt.
-            string let = Console.ReadLine().ToLower();
+            string option = Console.ReadLine().ToLower();
             Console.WriteLine("------------------------------------------------------------");
             // Employee keeps no state, so a fresh instance each pass changes nothing between
             // operations.
             Employee emp = new Employee();
-            if (let == "insert")
+            if (option == "insert")
             {
 
 
@@ -33,7 +33,7 @@ namespace EmployeeDetails
 
             }
 
-            else if (let == "update")
+            else if (option == "update")
             {
 
                   
@@ -41,7 +41,7 @@ namespace EmployeeDetails
 
             }
 
-            else if (let == "delete")
+            else if (option == "delete")
             {
 
                
@@ -49,7 +49,7 @@ namespace EmployeeDetails
 
             }
 
-            else if (let=="search")
+            else if (option=="search")
             {
 
 
