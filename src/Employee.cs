@@ -245,10 +245,9 @@ namespace EmployeeDetails
                         {
                             // DisplayAllEmp is given @Eid = 0 alongside the call, so the
                             // procedure's parameter list must accept it.
-                            int eid = 0;
                             cmd.CommandType = CommandType.StoredProcedure;
                             SqlParameter param = new SqlParameter("@Eid", SqlDbType.Int);
-                            param.Value = eid;
+                            param.Value = 0;
 
                             cmd.Parameters.Add(param);
                             Console.WriteLine("Eid\tFirst Name\tLast Name\tAge\t\tSalary\t\tDepartment\tDate Of Joining");
